@@ -6,6 +6,7 @@ using ZalviVel.Cube.Cell;
 using ZalviVel.DataFormat;
 using ZalviVel.OlapUtilities;
 using ZalviVel.Utilities;
+using Cell = ZalviVel.Cube.Cell;
 using Hierarchy = ZalviVel.Cube.XolapCellSet.XolapHierarchy;
 using Member = ZalviVel.Cube.XolapCellSet.XolapMember;
 using MemberProperty = ZalviVel.Cube.XolapCellSet.XolapMemberProperty;
@@ -129,7 +130,6 @@ namespace ZalviVel
                             sDataColumn = eleLevel.GetAttribute("DataColumn");
                             sName = SplitBrackets.Last(sDimensionValue);
                             oFilters.Add(AddFilter(ColumnIndex(sDataColumn), true, sName));
-                            _bHasInclude = true;
                         }
                     }
                 }

@@ -13,6 +13,7 @@ namespace ZalviVel.DataFormat
         protected ReadData[] _aReadDataColumn;
         protected Dictionary<BinaryFileInfo, object> _aHeaderInformation;
         protected BinaryDataReader _drSourceData;
+        protected const decimal DEFAULT_DECIMAL = decimal.MinValue; // null marker written by BinaryDataWriter.WriteDecimal
 
         #region Properties
         public bool EOF

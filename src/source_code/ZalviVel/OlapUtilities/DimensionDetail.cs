@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ZalviVel.DataFormat;
-using ZalviVel.Cube.XolapCellSet;
+using XolapMemberProperty = ZalviVel.Cube.XolapCellSet.XolapMemberProperty;
 
 namespace ZalviVel.OlapUtilities
 {
