@@ -69,7 +69,8 @@ namespace ZalviVel.Cube.Cell {
       string sFormula = _sFormula;
       foreach (KeyValuePair<string, int> oKvp in _aMeasureTokens)
         sFormula = sFormula
-                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), aMeasures[oKvp.Value].GetString(aMeasures));
+                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), aMeasures[oKvp.Value].GetString(aMeasures))
+                   .Replace(string.Format("@Measure.[{0}]~", oKvp.Key), aMeasures[oKvp.Value].GetString(aMeasures));
       return ScriptEvaluator.EvaluateToString("javascript", sFormula);
     }
 
