@@ -24,7 +24,7 @@ namespace ZalviVel.Cube.Cell
             // Check for zero items and null total.
             if (_iCount == 0 || oTotal == null) return "";
 
-            decimal dTotal = (decimal)(int)oTotal;
+            decimal dTotal = (decimal)oTotal;
             if (dTotal == 0m) return "";
             return (_dCellTotal / dTotal).ToString();
         }

@@ -20,7 +20,7 @@ namespace ZalviVel.Cube.Cell {
 
       if (oTotal == null)
         return "";
-      decimal dTotal = (long) oTotal;
+      decimal dTotal = (decimal) oTotal;
       if (dTotal == 0)
         return "";
       return (this._dCellTotal/dTotal).ToString();

@@ -184,7 +184,7 @@ namespace ZalviVel.Cube.Cell {
       if (oValues[_iFieldIndex] == null)
         return;
 
-      if (string.Compare(_sMin, (string) oValues[_iFieldIndex]) > 0)
+      if (_iCount == 0 || string.Compare(_sMin, (string) oValues[_iFieldIndex]) > 0)
         _sMin = (string) oValues[_iFieldIndex];
 
       _iCount++;
