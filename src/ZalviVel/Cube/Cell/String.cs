@@ -67,10 +67,12 @@ namespace ZalviVel.Cube.Cell {
         return ScriptEvaluator.EvaluateToString("javascript", _sFormula);
 
       string sFormula = _sFormula;
-      foreach (KeyValuePair<string, int> oKvp in _aMeasureTokens)
+      foreach (KeyValuePair<string, int> oKvp in _aMeasureTokens) {
+        string sValue = aMeasures[oKvp.Value].GetString(aMeasures);
         sFormula = sFormula
-                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), aMeasures[oKvp.Value].GetString(aMeasures))
-                   .Replace(string.Format("@Measure.[{0}]~", oKvp.Key), aMeasures[oKvp.Value].GetString(aMeasures));
+                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), sValue)
+                   .Replace(string.Format("@Measure.[{0}]~", oKvp.Key), sValue);
+      }
       return ScriptEvaluator.EvaluateToString("javascript", sFormula);
     }
 
