@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Xml;
 using Xunit;
+using ZalviVel.Cube;
 using static ZalviVel.Tests.CubeData;
 
 namespace ZalviVel.Tests
@@ -79,10 +80,13 @@ namespace ZalviVel.Tests
             string sQuery = GEO_ROWS.Replace("Amount", "Double");
             using (CubeData oData = new CubeData(SALES))
             {
+                XolapCellSet xcs;
                 XmlDocument xmlCube = oData.Query(Definition(sQuery,
-                    AMOUNT + @"<XolapCalculatedMeasure MeasureName=""Double"" XolapFormula=""@Measure.[Amount]~ + @Measure.Amount~""/>"));
+                    AMOUNT + @"<XolapCalculatedMeasure MeasureName=""Double"" XolapFormula=""@Measure.[Amount]~ + @Measure.Amount~""/>"), out xcs);
                 Assert.Equal("801.5", Value(Row(xmlCube, "[Geo].[All Geo].[East]"), "[Measures].[Double]"));
                 Assert.Equal("", Value(Row(xmlCube, "[Geo].[All Geo].[East]"), "[Measures].[Amount]"));
+                XolapCellSet.XolapPosition oPosition = (XolapCellSet.XolapPosition)Assert.Single(xcs.Axes[0].Positions);
+                Assert.Equal("Double", oPosition.Members[0].Caption);
 
                 Exception ex = Assert.Throws<Exception>(() => oData.Query(Definition(sQuery,
                     AMOUNT + @"<XolapCalculatedMeasure MeasureName=""Double"" XolapFormula=""@Measure.[Cost]~ * 2""/>")));

@@ -1235,7 +1235,7 @@ namespace ZalviVel.Cube
                 {
                     if (_aMeasures[i].Emit)
                     {
-                        if (xcs.Axes[0].Positions.Count != _aMeasures.Length)
+                        if (xcs.Axes[0].Positions.Count != _aMeasures.Count(oMeasure => oMeasure.Emit))
                         {
                             XolapCellSet.XolapPosition oPosition = new XolapCellSet.XolapPosition();
                             oPosition.Members.Add(
