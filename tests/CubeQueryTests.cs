@@ -59,7 +59,7 @@ namespace ZalviVel.Tests
         }
 
         [Fact]
-        public void IncludeFilterKeepsOnlyMatchingRows()
+        public void IncludeFilterKeepsOnlyMatchingRowsOfItsOwnQuery()
         {
             string sQuery = GEO_ROWS
                 + @"<XolapQueryFilterDimension DimensionName=""[Time]"" FilterType=""Include"">
@@ -67,10 +67,17 @@ namespace ZalviVel.Tests
                     </XolapQueryFilterDimension>";
             using (CubeData oData = new CubeData(SALES))
             {
-                XmlDocument xmlCube = oData.Query(Definition(sQuery));
+                new DataReader(oData.OpenXml()).Close();
+                Olap olap = new Olap(oData.DatFilename);
+                XolapCellSet xcs = new XolapCellSet();
+                XmlDocument xmlCube = olap.GetData(Definition(sQuery), ref xcs);
 
                 Assert.Equal("140.65", Value(Row(xmlCube, "[Geo].[All Geo]"), "[Measures].[Amount]"));
                 Assert.Equal("80.25", Value(Row(xmlCube, "[Geo].[All Geo].[East]"), "[Measures].[Amount]"));
+
+                xcs = new XolapCellSet();
+                xmlCube = olap.GetData(Definition(GEO_ROWS), ref xcs);
+                Assert.Equal("551.15", Value(Row(xmlCube, "[Geo].[All Geo]"), "[Measures].[Amount]"));
             }
         }
 

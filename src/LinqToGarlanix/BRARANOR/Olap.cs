@@ -140,6 +140,8 @@ namespace ZalviVel
         private void SetupFilters(XmlElement eleOlapDefinition)
         {
             XmlNodeList Nodes = eleOlapDefinition.SelectNodes("DataLayer[@Type='XolapQuery']/XolapQueryFilterDimension/XolapQueryFilterValue");
+            _aFilters = null;
+            _bHasInclude = false;
             if (Nodes.Count == 0)
                 return;
              else
