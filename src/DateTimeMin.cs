@@ -25,7 +25,7 @@ namespace ZalviVel.Cube.Cell
             if (_iCount == 0) return "";
 
             // Return the string now.
-            return _dtMin.ToString();
+            return _dtMin.ToString("yyyy-MM-ddTHH:mm:sszzzzzz");
         }
 
         public override object GetValue()

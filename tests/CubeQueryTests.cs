@@ -49,7 +49,7 @@ namespace ZalviVel.Tests
                     </XolapQueryFilterDimension>";
             using (CubeData oData = new CubeData(SALES))
             {
-                XmlDocument xmlCube = oData.Query(Definition(sQuery));
+                XmlDocument xmlCube = oData.Query(Definition(sQuery, sDimensions: DIMENSIONS.Replace(@"DimensionName=""[Time]""", @"DimensionName=""Time""")));
 
                 XmlElement eleEast = (XmlElement)xmlCube.DocumentElement.SelectSingleNode("*");
                 Assert.Equal(1, xmlCube.DocumentElement.ChildNodes.Count);
@@ -119,6 +119,7 @@ namespace ZalviVel.Tests
 
                 XolapCellSet.XolapMember oWest = ((XolapCellSet.XolapPosition)xcs.Axes[1].Positions[2]).Members[0];
                 Assert.Equal("Manager", Assert.Single(oWest.MemberProperties).Name);
+                Assert.Equal("Bob", oWest.MemberProperties[0].Value);
             }
         }
 

@@ -65,15 +65,15 @@ namespace ZalviVel.Tests
         [Fact]
         public void SchemaScanWidensAColumnToFitEveryValue()
         {
-            string sRows = @"<R A=""1"" B=""1"" C=""1""/>
-                             <R A=""5000000000"" B=""5000000000"" C=""5000000000""/>
-                             <R A="""" B=""2.50"" C=""x""/>";
+            string sRows = @"<R A=""1"" B=""1"" C=""1"" E=""true"" F=""2024-05-06""/>
+                             <R A=""5000000000"" B=""5000000000"" C=""5000000000"" E=""7"" F=""7""/>
+                             <R A="""" B=""2.50"" C=""x"" E="""" F=""""/>";
             using (CubeData oData = new CubeData(sRows))
             using (DataReader rdr = new DataReader(oData.OpenXml()))
             {
-                Assert.Equal(new object[] { 1L, 1m, "1" }, rdr.RowValues());
-                Assert.Equal(new object[] { 5000000000L, 5000000000m, "5000000000" }, rdr.RowValues());
-                Assert.Equal(new object[] { null, 2.50m, "x" }, rdr.RowValues());
+                Assert.Equal(new object[] { 1L, 1m, "1", "true", "2024-05-06" }, rdr.RowValues());
+                Assert.Equal(new object[] { 5000000000L, 5000000000m, "5000000000", "7", "7" }, rdr.RowValues());
+                Assert.Equal(new object[] { null, 2.50m, "x", null, null }, rdr.RowValues());
             }
         }
     }

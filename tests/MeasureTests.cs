@@ -42,7 +42,7 @@ namespace ZalviVel.Tests
                 { "D sum", "6.50" }, { "D avg", "2.1666666666666666666666666667" }, { "D count", "3" }, { "D min", "1.50" }, { "D max", "2.50" },
                 { "D mode", "2.50" }, { "D median", "2.50" }, { "D stdev", "0.5773502691896258" }, { "D percentoftotal", "0.65" },
                 { "S min", "apple" }, { "S max", "pear" }, { "S mode", "apple" }, { "S median", "apple" }, { "S count", "3" },
-                { "T min", new DateTime(2024, 1, 15).ToString() }, { "T max", Iso(new DateTime(2024, 3, 1)) },
+                { "T min", Iso(new DateTime(2024, 1, 15)) }, { "T max", Iso(new DateTime(2024, 3, 1)) },
                 { "T mode", Iso(new DateTime(2024, 1, 15)) }, { "T median", Iso(new DateTime(2024, 1, 15)) }, { "T count", "3" } };
             string[] aMeasures = new string[aExpected.GetLength(0)];
             for (int i = 0; i < aMeasures.Length; i++)
@@ -87,6 +87,10 @@ namespace ZalviVel.Tests
                 Assert.Equal("", Value(Row(xmlCube, "[Geo].[All Geo].[East]"), "[Measures].[Amount]"));
                 XolapCellSet.XolapPosition oPosition = (XolapCellSet.XolapPosition)Assert.Single(xcs.Axes[0].Positions);
                 Assert.Equal("Double", oPosition.Members[0].Caption);
+
+                xmlCube = oData.Query(Definition(sQuery, AMOUNT + @"<XolapMeasure MeasureName=""Mgr"" DataColumn=""Manager"" Function=""min""/>
+                    <XolapCalculatedMeasure MeasureName=""Double"" XolapFormula=""@Measure.[Mgr]~ + @Measure.[Amount]~""/>"));
+                Assert.Equal("Ann400.75", Value(Row(xmlCube, "[Geo].[All Geo].[East]"), "[Measures].[Double]"));
 
                 Exception ex = Assert.Throws<Exception>(() => oData.Query(Definition(sQuery,
                     AMOUNT + @"<XolapCalculatedMeasure MeasureName=""Double"" XolapFormula=""@Measure.[Cost]~ * 2""/>")));

@@ -480,7 +480,7 @@ namespace ZalviVel.DataFormat
         {
             if (bIsNull)
             {
-                _bw.Write(o as string);
+                _bw.Write("");
                 return;
             }
             _bw.Write(((Guid)(o)).ToString());

@@ -79,7 +79,7 @@ namespace ZalviVel.DataFormat
                 case "Int64": return Int64.Parse(sValue);
                 case "Integer": return Int32.Parse(sValue);
                 case "Long": return Int64.Parse(sValue);
-                case "NCLOB": return DataType.NClobData;
+                case "NCLOB": return sValue;
                 case "SByte": return sbyte.Parse(sValue);
                 case "Short": return Int16.Parse(sValue);
                 case "Single": return Single.Parse(sValue);

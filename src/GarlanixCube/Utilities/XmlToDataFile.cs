@@ -158,6 +158,12 @@ namespace ZalviVel.Utilities
                                     dtType = DataType.DateTimeData;
                                     iAttributeTypeSequence = 5;
                                 }
+                                else if ((iAttributeTypeSequence == 5) || ((iAttributeTypeSequence == 4) && !Boolean.TryParse(sColumnValue, out btTmp)))
+                                {       // earlier date or bool values fit no other type but string
+                                    bNewColumnData = true;
+                                    dtType = DataType.StringData;
+                                    iAttributeTypeSequence = 0;
+                                }
                                 else if ((iAttributeTypeSequence >= 4) && (Boolean.TryParse(sColumnValue, out btTmp)))
                                 {
                                     if (iAttributeTypeSequence != 4)

@@ -159,6 +159,8 @@ namespace ZalviVel
                         string dimensionName = ((XmlElement)eleFilter.ParentNode).GetAttribute("DimensionName");
                         nodDimension = eleOlapDefinition.SelectSingleNode("XolapCube/XolapDimensions/XolapDimension[@DimensionName='" + AddBrackets(dimensionName) + "']");
                         if (nodDimension == null)
+                            nodDimension = eleOlapDefinition.SelectSingleNode("XolapCube/XolapDimensions/XolapDimension[@DimensionName='" + RemoveBrackets(dimensionName) + "']");
+                        if (nodDimension == null)
                             throw new Exception("XolapDimension with DimensionName \"" + dimensionName + "\" was not found.");
                         string sValue = eleFilter.GetAttribute("Value");
                         nodLevel = nodDimension.SelectSingleNode("XolapLevel[" + (SplitBrackets.Length(sValue) - 1).ToString() + "]");

@@ -127,7 +127,7 @@ namespace ZalviVel.DataFormat
 
         protected void DefineDataColumn(int nIndex, string ColumnName, string DotNetDataType, ColumnTypes ColumnType, string SetValue)
         {
-            object oColumnValue = null;
+            object oColumnValue = ColumnType == ColumnTypes.GlobalValue ? DataUtilities.StringToObject(DotNetDataType, SetValue) : null;
 
             _DataRow.DefineColumn(nIndex, ColumnName, ColumnType, DotNetDataType, oColumnValue);
         }

@@ -107,7 +107,7 @@ namespace ZalviVel.DataFormat
                 case DataType.ByteData:
                     return ((byte)aValues[nIndex]).ToString();
                 case DataType.CharArrayData:
-                    return ((char[])aValues[nIndex]).ToString();
+                    return new string((char[])aValues[nIndex]);
                 case DataType.CharData:
                     return ((char)aValues[nIndex]).ToString();
                 case DataType.DateTimeData:

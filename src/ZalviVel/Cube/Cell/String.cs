@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using ZalviVel.Utilities;
 
@@ -67,13 +68,17 @@ namespace ZalviVel.Cube.Cell {
         return ScriptEvaluator.EvaluateToString("javascript", _sFormula);
 
       string sFormula = _sFormula;
+      Dictionary<string, object> aValues = new Dictionary<string, object>();
       foreach (KeyValuePair<string, int> oKvp in _aMeasureTokens) {
         string sValue = aMeasures[oKvp.Value].GetString(aMeasures);
+        string sVariable = "__measure" + oKvp.Value;
+        double dValue;
+        aValues[sVariable] = double.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out dValue) ? (object) dValue : sValue;
         sFormula = sFormula
-                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), sValue)
-                   .Replace(string.Format("@Measure.[{0}]~", oKvp.Key), sValue);
+                   .Replace(string.Format("@Measure.{0}~", oKvp.Key), sVariable)
+                   .Replace(string.Format("@Measure.[{0}]~", oKvp.Key), sVariable);
       }
-      return ScriptEvaluator.EvaluateToString("javascript", sFormula);
+      return ScriptEvaluator.EvaluateToString("javascript", sFormula, aValues);
     }
 
     public override Measure Clone() {

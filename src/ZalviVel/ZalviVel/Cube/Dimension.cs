@@ -1563,6 +1563,7 @@ namespace ZalviVel.Cube
                 oMemberProperty.Level = mp.Level;
                 oMemberProperty.Name = mp.Name;
                 oMemberProperty.UniqueName = mp.UniqueName;
+                oMemberProperty.Value = mp.Value;
                 aProperties.Add(oMemberProperty);
             }
             return aProperties;
@@ -1585,6 +1586,7 @@ namespace ZalviVel.Cube
                 oMemberProperty.Level = kvp.Value.Level;
                 oMemberProperty.Name = kvp.Value.Name;
                 oMemberProperty.UniqueName = kvp.Value.UniqueName;
+                oMemberProperty.Value = kvp.Value.Value;
                 aProperties.Add(oMemberProperty);
             }
             return aProperties;

@@ -538,9 +538,9 @@ namespace ZalviVel.OlapUtilities
 		private bool StringNotEquals(object o)
 		{
 			if (_bValueIsNull && o == null)
-				return true;
-			if (_bValueIsNull && o != null)
 				return false;
+			if (_bValueIsNull && o != null)
+				return true;
 
 			return !_sValue.Equals((string)o);
 		}
