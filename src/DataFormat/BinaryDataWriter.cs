@@ -460,7 +460,7 @@ namespace ZalviVel.DataFormat
         {
             if (bIsNull)
             {
-                _bw.Write(new decimal(-1, -1, -1, true, (byte)0));
+                _bw.Write(decimal.MinValue);
                 return;
             }
             _bw.Write((decimal)o);

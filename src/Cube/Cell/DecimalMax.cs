@@ -6,7 +6,7 @@ namespace ZalviVel.Cube.Cell
         private decimal _dMax;
 
         public DecimalMax(string sName, int iFieldIndex, string sFormat) : base(sName, iFieldIndex, sFormat) {
-            _dMax = -79228162514264337593543950335M; // decimal.MinValue Equilivalent
+            _dMax = decimal.MinValue;
         }
 
         public override void Update(object[] oValues)

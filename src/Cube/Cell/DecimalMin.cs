@@ -3,7 +3,7 @@ namespace ZalviVel.Cube.Cell
     internal class DecimalMin : Measure
     {
         // Holds the running minimum.
-        private decimal _dMin = 79228162514264337593543950335M; // decimal.MaxValue
+        private decimal _dMin = decimal.MaxValue;
 
         public DecimalMin(string sName, int iFieldIndex, string sFormat) : base(sName, iFieldIndex, sFormat) { }
 

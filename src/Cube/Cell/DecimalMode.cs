@@ -12,7 +12,7 @@ namespace ZalviVel.Cube.Cell
 
         public DecimalMode(string sName, int iFieldIndex, string sFormat) : base(sName, iFieldIndex, sFormat) {
             _aValues = new System.Collections.Generic.Dictionary<decimal, int>();
-            _dMode = -79228162514264337593543950335M; // decimal.MinValue Equilivalent
+            _dMode = decimal.MinValue;
             _iHighCount = 1;
         }
 

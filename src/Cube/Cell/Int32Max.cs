@@ -6,7 +6,7 @@ namespace ZalviVel.Cube.Cell
         private int _iMax;
 
         public Int32Max(string sName, int iFieldIndex, string sFormat) : base(sName, iFieldIndex, sFormat) {
-            _iMax = -2147483648; // int.MinValue
+            _iMax = int.MinValue;
         }
 
         public override void Update(object[] oValues)

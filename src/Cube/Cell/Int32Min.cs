@@ -6,7 +6,7 @@ namespace ZalviVel.Cube.Cell
         private int _iMin;
 
         public Int32Min(string sName, int iFieldIndex, string sFormat) : base(sName, iFieldIndex, sFormat) {
-            _iMin = 2147483647; // int.MaxValue
+            _iMin = int.MaxValue;
         }
 
         public override void Update(object[] oValues)

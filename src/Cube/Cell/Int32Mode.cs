@@ -5,7 +5,7 @@ namespace ZalviVel.Cube.Cell
         // Holds the running list of a data items being tracked for a mode calculation.
         private System.Collections.Generic.Dictionary<int, int> _aValues = new System.Collections.Generic.Dictionary<int, int>();
         // Hold the running mode result.
-        private int _iMode = -2147483648; // int.MinValue
+        private int _iMode = int.MinValue;
         // Holds the cell progress for the highest count found for a single item.
         // Used to check for ties/no mode.
         private int _iHighCount = 1; // Start at 1 to eliminated "unique" items when returning the cell data.
