@@ -483,7 +483,7 @@ namespace ZalviVel.DataFormat
                 _bw.Write("");
                 return;
             }
-            _bw.Write(((Guid)(o)).ToString());
+            _bw.Write(((Guid)o).ToString());
         }
 
         private void WriteInt16(ref object o, bool bIsNull)
@@ -540,10 +540,10 @@ namespace ZalviVel.DataFormat
         {
             if (bIsNull)
             {
-                _bw.Write((bool)true);
+                _bw.Write(true);
                 return;
             }
-            _bw.Write((bool)false);
+            _bw.Write(false);
             _bw.Write(o as string);
         }
 
@@ -551,10 +551,10 @@ namespace ZalviVel.DataFormat
         {
             if (bIsNull)
             {
-                _bw.Write((bool)true);
+                _bw.Write(true);
                 return;
             }
-            _bw.Write((bool)false);
+            _bw.Write(false);
             _bw.Write(DataUtilities.EncryptDecrypt(o as string));
         }
 
@@ -582,7 +582,7 @@ namespace ZalviVel.DataFormat
         {
             if (bIsNull)
             {
-                _bw.Write((Int64)Int64.MinValue);
+                _bw.Write(Int64.MinValue);
                 return;
             }
             _bw.Write((Int64)(UInt32)o);

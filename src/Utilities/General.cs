@@ -62,7 +62,7 @@ namespace ZalviVel.Utilities
 				case "single":
 					return ((float)oValue).ToString();
 				case "string":
-					return ((string)oValue).ToString();
+					return (string)oValue;
 				case "timespan":
 					return ((TimeSpan)oValue).ToString();
 				case "uint16":

@@ -42,8 +42,8 @@ namespace ZalviVel.Cube.Cell
             {
                 int i = (_aValues.Count - 1) / 2;
                 // Since we can't add the dates together, convert to ticks first.
-                decimal dt1 = (decimal)_aValues[i].Ticks;
-                decimal dt2 = (decimal)_aValues[i + 1].Ticks;
+                decimal dt1 = _aValues[i].Ticks;
+                decimal dt2 = _aValues[i + 1].Ticks;
                 _dMedian = new System.DateTime((long)((dt1 + dt2) / 2));
             }
 

@@ -15,7 +15,7 @@ namespace ZalviVel.Cube.Cell
             if (oValues[_iFieldIndex] == null) return;
 
             // Add the current value to the total. Increase the item count. NOTE: _iCount is needed to ensure zero items will not return total infinity!
-            _dCellTotal += (decimal)(int)oValues[_iFieldIndex];
+            _dCellTotal += (int)oValues[_iFieldIndex];
             _iCount++;
         }
 

@@ -126,7 +126,7 @@ namespace ZalviVel.Cube.Cell {
     public override string GetString() {
       if (_iCount == 0)
         return "";
-      return _sMax.ToString();
+      return _sMax;
     }
 
     public override object GetValue() {
@@ -200,7 +200,7 @@ namespace ZalviVel.Cube.Cell {
     public override string GetString() {
       if (_iCount == 0)
         return "";
-      return _sMin.ToString();
+      return _sMin;
     }
 
     public override object GetValue() {
