@@ -61,7 +61,7 @@ namespace ZalviVel
         public string GetAttribute(string sDataColumn)
         {
             int iIndex = _aColumnKey[sDataColumn];
-            return _aObjectToString[iIndex](_aCurrentDataRow[_aColumnKey[sDataColumn]]);
+            return _aObjectToString[iIndex](_aCurrentDataRow[iIndex]);
         }
 
         public bool Read()

@@ -43,7 +43,7 @@ namespace ZalviVel.OlapUtilities
 			oXolapMemberProperty.Level = iDepth;
 
 			MemberProperties.Add(iColumn, oXolapMemberProperty);
-			aEmitMemberProperty.Add(iColumn, false); ;
+			aEmitMemberProperty.Add(iColumn, false);
 
 		}
 	}
