@@ -88,10 +88,10 @@ namespace ZalviVel.Cube
             if (aKeys.Count > 1) aKeys.Sort();
 
             Dimension oTempParentColumns = oParentColumns;
-            System.Collections.Generic.Dictionary<bool, Dimension> oParentExapndedItems = null;
+            System.Collections.Generic.Dictionary<bool, Dimension> oParentExpandedItems = null;
             if (_bCalculateMeasures && oParentColumns != null)
                 if (bInColumns)
-                    oParentExapndedItems = (System.Collections.Generic.Dictionary<bool, Dimension>)oParentColumns.Children;
+                    oParentExpandedItems = (System.Collections.Generic.Dictionary<bool, Dimension>)oParentColumns.Children;
 
             // Process Each Cell
             foreach (bool oKey in aKeys)
@@ -102,8 +102,8 @@ namespace ZalviVel.Cube
                 else
                     sParentLeftPrefix = string.Format("{0}.[{1}]", sLeftPrefix, oKey);
 
-                if (_bCalculateMeasures && oParentExapndedItems != null && oParentExapndedItems.ContainsKey(oKey))
-                    oTempParentColumns = oParentExapndedItems[oKey];
+                if (_bCalculateMeasures && oParentExpandedItems != null && oParentExpandedItems.ContainsKey(oKey))
+                    oTempParentColumns = oParentExpandedItems[oKey];
 
                 // Get the data using a new nest level.
                 _aExpandedItems[oKey].GetDataInfoVersion(eleDataRow, sParentLeftPrefix, sParentPrefix, eleRow, bNewRow, bInColumns, oKey.ToString(), this._sFormat, ref xcs, ref aParentDimension, sParentSortPosition, ref aParentMembers, oTempParentColumns);

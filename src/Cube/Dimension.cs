@@ -56,7 +56,7 @@ namespace ZalviVel.Cube
 
         protected Measure[] _aMeasures;
 
-        protected Dictionary<int, XolapCellSet.XolapMemberProperty> _aMemberProperies = new Dictionary<int, XolapCellSet.XolapMemberProperty>();
+        protected Dictionary<int, XolapCellSet.XolapMemberProperty> _aMemberProperties = new Dictionary<int, XolapCellSet.XolapMemberProperty>();
         protected Dictionary<int, bool> _aMemberPropertyHasValue = new Dictionary<int, bool>();
         protected bool _bMemberPropertiesLoaded =true;
 
@@ -149,7 +149,7 @@ namespace ZalviVel.Cube
             if (_aDimensionDetails[_sDimensionName][_sParentFieldName].MemberProperties.Count > 0)
             {
                 Dictionary<int, XolapCellSet.XolapMemberProperty> aExistingMemberProperties = _aDimensionDetails[_sDimensionName][_sParentFieldName].MemberProperties;
-                _aMemberProperies = new Dictionary<int, XolapCellSet.XolapMemberProperty>();
+                _aMemberProperties = new Dictionary<int, XolapCellSet.XolapMemberProperty>();
                 foreach (KeyValuePair<int, XolapCellSet.XolapMemberProperty> kvp in aExistingMemberProperties)
                 {
                     if (_aDimensionDetails[_sDimensionName][_sParentFieldName].aEmitMemberProperty[kvp.Key])
@@ -161,7 +161,7 @@ namespace ZalviVel.Cube
                         oMemberProperty.Level = kvp.Value.Level;
                         oMemberProperty.Name = kvp.Value.Name;
                         oMemberProperty.UniqueName = kvp.Value.UniqueName;
-                        _aMemberProperies.Add(kvp.Key, oMemberProperty);
+                        _aMemberProperties.Add(kvp.Key, oMemberProperty);
                         _aMemberPropertyHasValue.Add(kvp.Key, false);
                     }
                 }
@@ -360,7 +360,7 @@ namespace ZalviVel.Cube
             }
         }
 
-        public IChildCounter oChildCounter
+        public IChildCounter ChildCounter
         {
             get
             {
@@ -619,14 +619,14 @@ namespace ZalviVel.Cube
 
         public virtual void UpdateMeasures(object[] aValues)
         {
-            if (_bIsItemDimension && !_bMemberPropertiesLoaded && _aMemberProperies.Count > 0)
+            if (_bIsItemDimension && !_bMemberPropertiesLoaded && _aMemberProperties.Count > 0)
             {
                 bool bMorePropsFound = false;
-                foreach (KeyValuePair<int, XolapCellSet.XolapMemberProperty> kvp in _aMemberProperies)
+                foreach (KeyValuePair<int, XolapCellSet.XolapMemberProperty> kvp in _aMemberProperties)
                 {
                     if (!_aMemberPropertyHasValue[kvp.Key] && aValues[kvp.Key] != null)
                     {
-                        _aMemberProperies[kvp.Key].Value = General.UnBoxValueToString(aValues[kvp.Key]);
+                        _aMemberProperties[kvp.Key].Value = General.UnBoxValueToString(aValues[kvp.Key]);
                         _aMemberPropertyHasValue[kvp.Key] = true;
                         bMorePropsFound = true;
                     }
@@ -696,7 +696,7 @@ namespace ZalviVel.Cube
             oDimension.FieldIndex = _iFieldIndex;
             oDimension.ChildIndex = _iChildIndex;
             oDimension.ChildType = _eChildType;
-            oDimension.oChildCounter = Utility.CreateChildCounter(_eChildType);
+            oDimension.ChildCounter = Utility.CreateChildCounter(_eChildType);
             oDimension.IsItemDimension = _bIsItemDimension;
             
             if (oDimension.Expanded)
@@ -1089,7 +1089,7 @@ namespace ZalviVel.Cube
                                 oChildMember.LevelDepth = Depth(sUniqueName);
                                 oChildMember.LevelName = sLevelName;
                                 oChildMember.UniqueName = sUniqueName;
-                                oChildMember.MemberProperties = CopyMemberProperties(_aMemberProperies);
+                                oChildMember.MemberProperties = CopyMemberProperties(_aMemberProperties);
                                 oPosition.Members.Add(oChildMember);
                                 oPosition.Members.Add(GetMeasureMember(_aMeasures[i].Name, sColumnPrefix, _aMeasures[i].Format));
                                 xcs.Axes[iAxis].Positions.Add(oPosition);
@@ -1135,7 +1135,7 @@ namespace ZalviVel.Cube
                         oChildMember.LevelDepth = Depth(sUniqueName);
                         oChildMember.LevelName = sLevelName;
                         oChildMember.UniqueName = sUniqueName;
-                        oChildMember.MemberProperties = CopyMemberProperties(_aMemberProperies);
+                        oChildMember.MemberProperties = CopyMemberProperties(_aMemberProperties);
                         oPosition.Members.Add(oChildMember);
 
                         xcs.Axes[iAxis].Positions.Add(oPosition);
@@ -1440,9 +1440,9 @@ namespace ZalviVel.Cube
                                     sRowLabelFormat);
             }
 
-            if (_bIsItemDimension && _aMemberProperies.Count > 0)
+            if (_bIsItemDimension && _aMemberProperties.Count > 0)
             {
-                foreach (KeyValuePair<int, XolapCellSet.XolapMemberProperty> kvp in _aMemberProperies)
+                foreach (KeyValuePair<int, XolapCellSet.XolapMemberProperty> kvp in _aMemberProperties)
                 {
                     if (kvp.Value != null)
                     {
@@ -1508,7 +1508,7 @@ namespace ZalviVel.Cube
             oMember.LevelDepth = Depth(sUniqueName);
             oMember.LevelName = sLevelName;
             oMember.UniqueName = sUniqueName;
-            oMember.MemberProperties = CopyMemberProperties(_aMemberProperies);
+            oMember.MemberProperties = CopyMemberProperties(_aMemberProperties);
             return oMember;
         }
 

@@ -24,7 +24,7 @@ namespace ZalviVel.DataFormat
                 return false;
             }
         }
-        public long Postion
+        public long Position
         {
             get
             {

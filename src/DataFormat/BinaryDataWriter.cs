@@ -13,7 +13,7 @@ namespace ZalviVel.DataFormat
         private WriteData[] _aWriteMethods;
 
         private System.Xml.XmlElement _xToRecreate; // XML stored in the .byn file for re-creating the DAT file.
-        private int _nColumnNameLength;
+        private int _nColumnCount;
 
         public string SchemaXML { get { return _sSchemaXML; } }
 
@@ -24,7 +24,7 @@ namespace ZalviVel.DataFormat
         private Dictionary<string, string[]> _aGlobalValues = new Dictionary<string, string[]>();
 
         // Key = column name, Value = list of profile entries: Profile, DataType, Value.
-        protected Dictionary<string, List<string[]>> _aColumProfiles = new Dictionary<string, List<string[]>>();
+        protected Dictionary<string, List<string[]>> _aColumnProfiles = new Dictionary<string, List<string[]>>();
 
         // Constructor
         // An empty FingerPrint creates a new unique one; pass in an existing file's fingerprint to keep it.
@@ -127,7 +127,7 @@ namespace ZalviVel.DataFormat
 
         public void UpdateColumnProfile(string sColumnName, List<string[]> aProfile)
         {
-            _aColumProfiles.Add(sColumnName, aProfile);
+            _aColumnProfiles.Add(sColumnName, aProfile);
         }
 
         public void WriteDataRow(object[] aData)
@@ -142,7 +142,7 @@ namespace ZalviVel.DataFormat
                 _aIndex.Add(_nCurrentRowNumber, _bw.BaseStream.Position);
                 _nNextBreak += _nInterval;
             }
-            for (int i = 0; i < _nColumnNameLength; i++)
+            for (int i = 0; i < _nColumnCount; i++)
             {
                 bool bIsNull = false;
                 if (aData[i] == null)
@@ -214,9 +214,9 @@ namespace ZalviVel.DataFormat
                     eleColumn.SetAttribute("DataType", _DataRow.aDataTypes[i].ToString());
                     eleColumn.SetAttribute("ColumnType", _DataRow.aColumnTypes[i].ToString());
 
-                    if (_aColumProfiles.ContainsKey(sColumnName))
+                    if (_aColumnProfiles.ContainsKey(sColumnName))
                     {
-                        List<string[]> aProfiles = _aColumProfiles[sColumnName];
+                        List<string[]> aProfiles = _aColumnProfiles[sColumnName];
                         for (int j = 0; j < aProfiles.Count; j++)
                         {
                             System.Xml.XmlElement eleProfile = xd.CreateElement(aProfiles[j][0]);
@@ -282,7 +282,7 @@ namespace ZalviVel.DataFormat
             {
                 _aWriteMethods[i] = GetWriteMethod(ref _DataRow.aDataTypes[i]);
             }
-            _nColumnNameLength = _DataRow.aColumnNames.Length;
+            _nColumnCount = _DataRow.aColumnNames.Length;
         }
 
         private void WriteEmptyHeader()

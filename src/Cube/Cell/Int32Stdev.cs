@@ -2,7 +2,7 @@ namespace ZalviVel.Cube.Cell
 {
     internal class Int32Stdev : Measure
     {
-        private double _dblStandrdDev;
+        private double _dblStandardDev;
         private decimal _dTotal;
         private decimal _dDelta;
         private decimal _dMean;
@@ -30,14 +30,14 @@ namespace ZalviVel.Cube.Cell
 
             GetValue();
 
-            return _dblStandrdDev.ToString();
+            return _dblStandardDev.ToString();
         }
 
         public override object GetValue()
         {
             if (_iCount == 1) return 0m;
-            _dblStandrdDev = System.Math.Sqrt(System.Convert.ToDouble(_dTotal / (_iCount - 1)));
-            return _dblStandrdDev;
+            _dblStandardDev = System.Math.Sqrt(System.Convert.ToDouble(_dTotal / (_iCount - 1)));
+            return _dblStandardDev;
         }
 
         public override Measure Clone()
