@@ -42,16 +42,16 @@ namespace ZalviVel.Cube
         protected override Dimension AddExpanded(object oKey, out bool bAdded)
         {
             bAdded = false;
-            int sKey = 0;
+            int iKey = 0;
             if (oKey.GetType().Name.Equals("String"))
             {
-                sKey = int.Parse((string)oKey);
+                iKey = int.Parse((string)oKey);
             }
             else
             {
-                sKey = (int)oKey;
+                iKey = (int)oKey;
             }
-            if (!this._aExpandedItems.ContainsKey(sKey))
+            if (!this._aExpandedItems.ContainsKey(iKey))
             {
                 bAdded = true;
                 int iLevel = this._iLevel;
@@ -59,22 +59,22 @@ namespace ZalviVel.Cube
                 {
                     iLevel = 1;
                 }
-                this._aExpandedItems.Add(sKey, Utility.CreateDimensionInstance(this._sDimensionName, iLevel + 1, this._aDimensionDetails, this._aDimensionFields, this._aMeasures));
+                this._aExpandedItems.Add(iKey, Utility.CreateDimensionInstance(this._sDimensionName, iLevel + 1, this._aDimensionDetails, this._aDimensionFields, this._aMeasures));
                 if (this._oColumns != null)
                 {
-                    this._aExpandedItems[sKey].Columns = this._oBaseLineColumns;
+                    this._aExpandedItems[iKey].Columns = this._oBaseLineColumns;
                 }
-                this._aExpandedItems[sKey].DataRowElement = this._sDataRowElement;
-                this._aExpandedItems[sKey].IsFilterList = this._bIsFilterList;
-                this._aExpandedItems[sKey].IsItemDimension = true;
+                this._aExpandedItems[iKey].DataRowElement = this._sDataRowElement;
+                this._aExpandedItems[iKey].IsFilterList = this._bIsFilterList;
+                this._aExpandedItems[iKey].IsItemDimension = true;
                 if (this._oSubDimension != null)
                 {
-                    this._aExpandedItems[sKey].SubDimension = this._oSubDimension.Clone();
-                    this._aExpandedItems[sKey].SubDimensionName = this._sSubDimensionName;
-                    this._aExpandedItems[sKey].HasSubDimension = true;
+                    this._aExpandedItems[iKey].SubDimension = this._oSubDimension.Clone();
+                    this._aExpandedItems[iKey].SubDimensionName = this._sSubDimensionName;
+                    this._aExpandedItems[iKey].HasSubDimension = true;
                 }
             }
-            return this._aExpandedItems[sKey];
+            return this._aExpandedItems[iKey];
         }
 
         protected override void CloneExpanded(Dimension oDimension)

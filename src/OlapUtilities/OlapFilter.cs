@@ -5,7 +5,7 @@ namespace ZalviVel.OlapUtilities
 {
 	internal class OlapFilter
 	{
-		private OlapFilter.CompareValue2 _CompareValue2;
+		private OlapFilter.MatchValue _MatchValue;
 		private bool _bValueIsNull;
 		private int _iColumnIndex;
 		private bool _bInclude = true;
@@ -19,7 +19,7 @@ namespace ZalviVel.OlapUtilities
 		
 		// Used for Post Query filter evaluation
 		private delegate int CompareValue(object o);
-		private delegate bool CompareValue2(object o);
+		private delegate bool MatchValue(object o);
 
 		private enum eCompareType
 		{
@@ -52,10 +52,10 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = BooleanEqual;
+					_MatchValue = BooleanEqual;
 					break;
 				case ("!="):
-					_CompareValue2 = BooleanNotEqual;
+					_MatchValue = BooleanNotEqual;
 					break;
 			}
 		}
@@ -77,22 +77,22 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = DecimalEqual;
+					_MatchValue = DecimalEqual;
 					break;
 				case ("!="):
-					_CompareValue2 = DecimalNotEqual;
+					_MatchValue = DecimalNotEqual;
 					break;
 				case (">"):
-					_CompareValue2 = DecimalGreaterThan;
+					_MatchValue = DecimalGreaterThan;
 					break;
 				case (">="):
-					_CompareValue2 = DecimalGreaterThanEqualTo;
+					_MatchValue = DecimalGreaterThanEqualTo;
 					break;
 				case ("<"):
-					_CompareValue2 = DecimalLessThan;
+					_MatchValue = DecimalLessThan;
 					break;
 				case ("<="):
-					_CompareValue2 = DecimalLessThanEqualTo;
+					_MatchValue = DecimalLessThanEqualTo;
 					break;
 			}
 		}
@@ -109,22 +109,22 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = DateTimeEqual;
+					_MatchValue = DateTimeEqual;
 					break;
 				case ("!="):
-					_CompareValue2 = DateTimeNotEqual;
+					_MatchValue = DateTimeNotEqual;
 					break;
 				case (">"):
-					_CompareValue2 = DateTimeGreaterThan;
+					_MatchValue = DateTimeGreaterThan;
 					break;
 				case (">="):
-					_CompareValue2 = DateTimeGreaterThanEqualTo;
+					_MatchValue = DateTimeGreaterThanEqualTo;
 					break;
 				case ("<"):
-					_CompareValue2 = DateTimeLessThan;
+					_MatchValue = DateTimeLessThan;
 					break;
 				case ("<="):
-					_CompareValue2 = DateTimeLessThanEqualTo;
+					_MatchValue = DateTimeLessThanEqualTo;
 					break;
 			}
 		}
@@ -146,22 +146,22 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = Int32Equal;
+					_MatchValue = Int32Equal;
 					break;
 				case ("!="):
-					_CompareValue2 = Int32NotEqual;
+					_MatchValue = Int32NotEqual;
 					break;
 				case (">"):
-					_CompareValue2 = Int32GreaterThan;
+					_MatchValue = Int32GreaterThan;
 					break;
 				case (">="):
-					_CompareValue2 = Int32GreaterThanEqualTo;
+					_MatchValue = Int32GreaterThanEqualTo;
 					break;
 				case ("<"):
-					_CompareValue2 = Int32LessThan;
+					_MatchValue = Int32LessThan;
 					break;
 				case ("<="):
-					_CompareValue2 = Int32LessThanEqualTo;
+					_MatchValue = Int32LessThanEqualTo;
 					break;
 			}
 		}
@@ -183,22 +183,22 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = Int64Equal;
+					_MatchValue = Int64Equal;
 					break;
 				case ("!="):
-					_CompareValue2 = Int64NotEqual;
+					_MatchValue = Int64NotEqual;
 					break;
 				case (">"):
-					_CompareValue2 = Int64GreaterThan;
+					_MatchValue = Int64GreaterThan;
 					break;
 				case (">="):
-					_CompareValue2 = Int64GreaterThanEqualTo;
+					_MatchValue = Int64GreaterThanEqualTo;
 					break;
 				case ("<"):
-					_CompareValue2 = Int64LessThan;
+					_MatchValue = Int64LessThan;
 					break;
 				case ("<="):
-					_CompareValue2 = Int64LessThanEqualTo;
+					_MatchValue = Int64LessThanEqualTo;
 					break;
 			}
 		}
@@ -214,22 +214,22 @@ namespace ZalviVel.OlapUtilities
 			switch (sCompareType)
 			{
 				case ("="):
-					_CompareValue2 = StringEquals;
+					_MatchValue = StringEquals;
 					break;
 				case ("!="):
-					_CompareValue2 = StringNotEquals;
+					_MatchValue = StringNotEquals;
 					break;
 				case (">"):
-					_CompareValue2 = StringGreaterThan;
+					_MatchValue = StringGreaterThan;
 					break;
 				case (">="):
-					_CompareValue2 = StringGreaterThanEqualTo;
+					_MatchValue = StringGreaterThanEqualTo;
 					break;
 				case ("<"):
-					_CompareValue2 = StringLessThan;
+					_MatchValue = StringLessThan;
 					break;
 				case ("<="):
-					_CompareValue2 = StringLessThanEqualTo;
+					_MatchValue = StringLessThanEqualTo;
 					break;
 			}
 		}
@@ -237,7 +237,7 @@ namespace ZalviVel.OlapUtilities
 
 		public bool FilterMatch(object o)
 		{
-			return _CompareValue2(o);
+			return _MatchValue(o);
 		}
 
 		#region filter function Boolean
