@@ -78,16 +78,16 @@ namespace ZalviVel
                     }
                 }
 
-                Dictionary<int, Dictionary<int, string>> tempGathering = new Dictionary<int, Dictionary<int, string>>();
-                tempGathering.Add(0, new Dictionary<int, string>());
-                tempGathering.Add(1, new Dictionary<int, string>());
-                Dictionary<int, List<Member>> tempSubtotalsGathering = new Dictionary<int, List<Member>>();
-                tempSubtotalsGathering.Add(0, new List<Member>());
-                tempSubtotalsGathering.Add(1, new List<Member>());
+                Dictionary<int, Dictionary<int, string>> aParentDimensionNames = new Dictionary<int, Dictionary<int, string>>();
+                aParentDimensionNames.Add(0, new Dictionary<int, string>());
+                aParentDimensionNames.Add(1, new Dictionary<int, string>());
+                Dictionary<int, List<Member>> aParentMembers = new Dictionary<int, List<Member>>();
+                aParentMembers.Add(0, new List<Member>());
+                aParentMembers.Add(1, new List<Member>());
 
                 xml.LoadXml("<rdData />");
                 cubeDimension.CubeTopLeftCorner = true;
-                cubeDimension.GetDataInfoVersion(xml.DocumentElement, "", "", null, true, false, "", "", ref xcs, ref tempGathering, "", ref tempSubtotalsGathering, null);
+                cubeDimension.GetDataInfoVersion(xml.DocumentElement, "", "", null, true, false, "", "", ref xcs, ref aParentDimensionNames, "", ref aParentMembers, null);
 
                 bdr.Close();
             }
@@ -261,7 +261,7 @@ namespace ZalviVel
                     aDimensionOrder.Add(sDataColumn);
                     if (!oDimensionInfo.ContainsKey(sDataColumn))
                     {
-                        DimensionDetail tempDimDetail = new DimensionDetail(sDataColumn, sLevelName, sCaptionDataColumn, sFormat, iDataColumn, dType, iLevelCount);
+                        DimensionDetail oDimensionDetail = new DimensionDetail(sDataColumn, sLevelName, sCaptionDataColumn, sFormat, iDataColumn, dType, iLevelCount);
                         foreach (XmlElement eleMemberProperty in eleLevel.SelectNodes("XolapMemberProperty"))
                         {
                             string sMemberPropertyDataColumn = eleMemberProperty.GetAttribute("DataColumn");
@@ -271,9 +271,9 @@ namespace ZalviVel
                             int iMemberPropertyIndex = ColumnIndex(sMemberPropertyDataColumn);
                             if (String.IsNullOrEmpty(sMemberPropertyCaption))
                                 sMemberPropertyCaption = sMemberPropertyDataColumn;
-                            tempDimDetail.AddMemberProperty(sDimensionName, iMemberPropertyIndex, sMemberPropertyDataColumn, sMemberPropertyCaption, sMemberPropertyName, sMemberPropertyFormat, iLevelIndex);
+                            oDimensionDetail.AddMemberProperty(sDimensionName, iMemberPropertyIndex, sMemberPropertyDataColumn, sMemberPropertyCaption, sMemberPropertyName, sMemberPropertyFormat, iLevelIndex);
                         }
-                        oDimensionInfo.Add(sDataColumn, tempDimDetail);
+                        oDimensionInfo.Add(sDataColumn, oDimensionDetail);
                     }
                     iLevelCount++;
                 }
@@ -376,15 +376,15 @@ namespace ZalviVel
                 {
                     bool bFoundMemberProperty = false;
                     string sMemberPropertyName = eleQueryMemberProperty.GetAttribute("MemberPropertyName");
-                    foreach (KeyValuePair<string, Dictionary<string, DimensionDetail>> oKVP1 in _aDimensionInfo)
+                    foreach (KeyValuePair<string, Dictionary<string, DimensionDetail>> oKvpDimension in _aDimensionInfo)
                     {
-                        foreach (KeyValuePair<string,DimensionDetail> oKVP2 in _aDimensionInfo[oKVP1.Key])
+                        foreach (KeyValuePair<string,DimensionDetail> oKvpLevel in _aDimensionInfo[oKvpDimension.Key])
                         {
-                            foreach (KeyValuePair<int, MemberProperty> oKVP3 in oKVP2.Value.MemberProperties)
+                            foreach (KeyValuePair<int, MemberProperty> oKvpProperty in oKvpLevel.Value.MemberProperties)
                             {
-                                if (oKVP3.Value.UniqueName.Equals(sMemberPropertyName))
+                                if (oKvpProperty.Value.UniqueName.Equals(sMemberPropertyName))
                                 {
-                                    _aDimensionInfo[oKVP1.Key][oKVP2.Key].aEmitMemberProperty[oKVP3.Key] = true;
+                                    _aDimensionInfo[oKvpDimension.Key][oKvpLevel.Key].aEmitMemberProperty[oKvpProperty.Key] = true;
                                     bFoundMemberProperty = true;
                                     break;
                                 }
