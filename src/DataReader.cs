@@ -110,7 +110,7 @@ namespace ZalviVel
                 DataStream.Close();
             }
             string sFilename = (DataStream as FileStream).Name;
-            // Create a .dat file from the .var file
+            // Create a .dat file from the .xml file
             string sBinaryFilename = sFilename.Substring(0, sFilename.Length - 3) + "dat";
             if (!File.Exists(sBinaryFilename))
             {
@@ -171,7 +171,7 @@ namespace ZalviVel
                 XmlDataStream.Close();
             }
             string sXmlFilename = (XmlDataStream as FileStream).Name;
-            // Create a .dat file from the .var file
+            // Create a .dat file from the .xml file
             string sBinaryFilename = sXmlFilename.Substring(0, sXmlFilename.Length - 4) + ".dat";
             if (!File.Exists(sBinaryFilename))
             {
