@@ -362,9 +362,9 @@ namespace ZalviVel
             if (sAxis.Equals("Left")&&QueryAxes.Count==0) 
             {
                 oCube = new EmptyLeftDimension();
-                oCube.DataRowElement = oColumns.DataRowElement;
                 if (oColumns != null)
                 {
+                    oCube.DataRowElement = oColumns.DataRowElement;
                     oCube.Columns = oColumns;
                 }
                 return oCube;

@@ -37,6 +37,8 @@ namespace ZalviVel.Tests
 
                 xmlCube = oData.Query(Definition(@"<XolapQueryMeasure MeasureName=""Amount""/>"));
                 Assert.Equal(@"<rdData rdDataLayerFormatted=""True"" />", xmlCube.OuterXml);
+                xcs = new XolapCellSet();
+                Assert.Equal("<rdData />", new Olap(oData.DatFilename).GetData(Definition(@"<XolapQueryMeasure MeasureName=""Amount""/>"), ref xcs).OuterXml);
             }
         }
 
