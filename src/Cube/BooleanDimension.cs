@@ -102,8 +102,8 @@ namespace ZalviVel.Cube
                 else
                     sParentLeftPrefix = string.Format("{0}.[{1}]", sLeftPrefix, oKey);
 
-                if (_bCalculateMeasures && oParentExpandedItems != null && oParentExpandedItems.ContainsKey(oKey))
-                    oTempParentColumns = oParentExpandedItems[oKey];
+                if (_bCalculateMeasures && oParentExpandedItems != null)
+                    oTempParentColumns = oParentExpandedItems.ContainsKey(oKey) ? oParentExpandedItems[oKey] : oParentColumns;
 
                 // Get the data using a new nest level.
                 _aExpandedItems[oKey].GetDataInfoVersion(eleDataRow, sParentLeftPrefix, sParentPrefix, eleRow, bNewRow, bInColumns, oKey.ToString(), this._sFormat, ref xcs, ref aParentDimension, sParentSortPosition, ref aParentMembers, oTempParentColumns);

@@ -107,8 +107,8 @@ namespace ZalviVel.Cube {
         else
             sLeftPreFix = string.Format("{0}.[{1}]", sLeftPrefix, dtKey.ToString("yyyy-MM-ddTHH:mm:sszzzzzz"));
 
-        if (_bCalculateMeasures && aParentColumns != null && aParentColumns.ContainsKey(dtKey))
-          oParentCol = aParentColumns[dtKey];
+        if (_bCalculateMeasures && aParentColumns != null)
+          oParentCol = aParentColumns.ContainsKey(dtKey) ? aParentColumns[dtKey] : oParentColumns;
 
         _aExpandedItems[dtKey].GetDataInfoVersion(eleDataRow, sLeftPreFix, sPreFix, eleRow, bNewRow, bInColumns,
                                                 dtKey.ToString("yyyy-MM-ddTHH:mm:sszzzzzz"), _sFormat, 

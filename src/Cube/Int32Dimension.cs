@@ -124,7 +124,7 @@ namespace ZalviVel.Cube
                 }
                 if (this._bCalculateMeasures && aExpandedColumns != null)
                 {
-                    if (aExpandedColumns.ContainsKey(keyValue)) oColumns = aExpandedColumns[keyValue];
+                    oColumns = aExpandedColumns.ContainsKey(keyValue) ? aExpandedColumns[keyValue] : oParentColumns;
                 }
                 this._aExpandedItems[keyValue].GetDataInfoVersion(eleDataRow, leftPrefix, prefix, eleRow, bNewRow, bInColumns, keyValue.ToString(), this._sFormat, ref xcs, ref aParentDimension, sParentSortPosition, ref aParentMembers, oColumns);
             }

@@ -117,7 +117,7 @@ namespace ZalviVel.Cube
                 }
                 if (this._bCalculateMeasures && aExpandedColumns != null)
                 {
-                    if (aExpandedColumns.ContainsKey(keyValue)) oColumns = aExpandedColumns[keyValue];
+                    oColumns = aExpandedColumns.ContainsKey(keyValue) ? aExpandedColumns[keyValue] : oParentColumns;
                 }
                 this._aExpandedItems[keyValue].GetDataInfoVersion(eleDataRow, leftPrefix, prefix, eleRow, bNewRow, bInColumns, keyValue, this._sFormat, ref xcs, ref aParentDimension, sParentSortPosition, ref aParentMembers, oColumns);
             }
