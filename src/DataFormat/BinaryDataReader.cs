@@ -91,9 +91,9 @@ namespace ZalviVel.DataFormat
         /// <returns>Index of column</returns>
         public int ColumnNameToIndex(string sColumnName)
         {
-            for(int i = 0; i < _DataRow.aColumnNames.Length; i++)
+            for(int i = 0; i < ColumnNames.Length; i++)
             {
-                if (sColumnName.Equals(_DataRow.aColumnNames[i])) return i;
+                if (sColumnName.Equals(ColumnNames[i])) return i;
             }
             //Didnt find it?
             throw new Exception(string.Format("No matching column found for {0}", sColumnName));
@@ -106,7 +106,7 @@ namespace ZalviVel.DataFormat
 
         public DataType ColumnDataType(int i)
         {
-            return _DataRow.aDataTypes[i];
+            return DataTypes[i];
         }
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace ZalviVel.DataFormat
             if (_byteFileType == 1)
             {
 
-                string sFullPath = Path.GetDirectoryName(_sFilename);
+                string sFullPath = Path.GetDirectoryName(Path.GetFullPath(string.IsNullOrEmpty(_sFilename) ? _sDatFilename : _sFilename));
 
                 if (!sFullPath.EndsWith(Path.DirectorySeparatorChar.ToString())) sFullPath += Path.DirectorySeparatorChar;
                 sFullPath += _sDatFilename;
