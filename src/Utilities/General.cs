@@ -17,8 +17,7 @@ namespace ZalviVel.Utilities
 			{
 				if (oRegexIsGuid.IsMatch(candidate))
 				{
-					output = new Guid(candidate);
-					isValid = true;
+					isValid = Guid.TryParse(candidate, out output);
 				}
 			}
 
