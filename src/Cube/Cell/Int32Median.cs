@@ -30,7 +30,7 @@ namespace ZalviVel.Cube.Cell
 
         public override object GetValue()
         {
-            if (_iCount == 0) return 0m;
+            if (_iCount == 0) return 0;
 
             _aValues.Sort();
             if (_aValues.Count % 2 == 1) // Odd count, so take the median index.

@@ -27,7 +27,7 @@ namespace ZalviVel.Cube.Cell {
 
     public override object GetValue() {
       if (_iCount == 0)
-        return 0m;
+        return 0L;
 
       _aValues.Sort();
 
